@@ -1,0 +1,9 @@
+namespace belvevik
+{
+    public class BelvevikLocationInfo
+    {
+        public float latitude;
+
+        public float longitude;
+    }
+}

@@ -1,0 +1,126 @@
+using UnityEngine;
+
+namespace belvevik
+{
+    public class LocationProvider
+    {
+        private static BelvevikLocationInfo geoLocationInfo;
+
+        public static System.Collections.IEnumerator Init()
+        {
+            if (!Input.location.isEnabledByUser)
+            {
+                yield break;
+            }
+            int hasStarted = Persistent.GetIntValue(Persistent.HAS_STARTED);
+            if (hasStarted == 0)
+            {
+                Persistent.SetIntValue(Persistent.HAS_STARTED, 1);
+            }
+            Input.location.Start();
+            int maxWait = 120;
+            while (Input.location.status == LocationServiceStatus.Initializing && maxWait > 0)
+            {
+                yield return new WaitForSeconds(1f);
+                maxWait--;
+            }
+            if (maxWait < 1)
+            {
+                yield break;
+            }
+            if (Input.location.status == LocationServiceStatus.Failed)
+            {
+                BelvevikDebug.LogLine("Unable to determine device location");
+                yield break;
+            }
+        }
+
+        public static System.Collections.IEnumerator Init1()
+        {
+            if (!Input.location.isEnabledByUser)
+            {
+                yield break;
+            }
+            Input.location.Start();
+            int maxWait = 120;
+            while (Input.location.status == LocationServiceStatus.Initializing && maxWait > 0)
+            {
+                yield return new WaitForSeconds(1f);
+                maxWait--;
+            }
+            if (maxWait < 1 || Input.location.status == LocationServiceStatus.Failed)
+            {
+                yield break;
+            }
+            if (Input.location.status == LocationServiceStatus.Initializing)
+            {
+                PermissionsAll.PermissionChanged();
+            }
+        }
+
+        public static void DeInit()
+        {
+            if (Input.location != null)
+            {
+                Input.location.Stop();
+            }
+        }
+
+        public static BelvevikLocationInfo GetLocation()
+        {
+            BelvevikLocationInfo belvevikLocationInfo = new BelvevikLocationInfo();
+            if (Input.location == null)
+            {
+                belvevikLocationInfo = getInfo();
+            }
+            else if (!Input.location.isEnabledByUser)
+            {
+                belvevikLocationInfo = getInfo();
+            }
+            else if (Input.location.status == LocationServiceStatus.Failed)
+            {
+                belvevikLocationInfo = getInfo();
+            }
+            else
+            {
+                try
+                {
+                    belvevikLocationInfo.latitude = Input.location.lastData.latitude;
+                    belvevikLocationInfo.longitude = Input.location.lastData.longitude;
+                    UpdateCache(belvevikLocationInfo.latitude, belvevikLocationInfo.longitude);
+                }
+                catch (System.Exception ex)
+                {
+                    BelvevikDebug.Log("Location getting error: " + ex.Message);
+                }
+            }
+            return belvevikLocationInfo;
+        }
+
+        private static BelvevikLocationInfo getInfo()
+        {
+            BelvevikLocationInfo belvevikLocationInfo = new BelvevikLocationInfo();
+            if (geoLocationInfo != null)
+            {
+                belvevikLocationInfo = geoLocationInfo;
+            }
+            else
+            {
+                belvevikLocationInfo.latitude = Persistent.GetFloatValue(Persistent.LATITUDE);
+                belvevikLocationInfo.longitude = Persistent.GetFloatValue(Persistent.LONGITUDE);
+            }
+            return belvevikLocationInfo;
+        }
+
+        public static bool IsGPSAvailable()
+        {
+            return Input.location != null && Input.location.isEnabledByUser;
+        }
+
+        private static void UpdateCache(float latitude, float longitude)
+        {
+            Persistent.SetFloatValue(Persistent.LATITUDE, latitude);
+            Persistent.SetFloatValue(Persistent.LONGITUDE, longitude);
+        }
+    }
+}
