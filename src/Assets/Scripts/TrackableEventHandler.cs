@@ -20,6 +20,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 	
 	public const int CONTENT_UNKNOWN = 0;
 	public const int CONTENT_WEB = 1, CONTENT_3D = 2, CONTENT_3D_WEB = 3, CONTENT_VIDEO = 4, CONTENT_VIDEO_WEB = 5, CONTENT_FORBIDDEN1 = 6, CONTENT_FORBIDDEN2 = 7;
+    public enum FsMode { fsNone = 0, fsContent = CONTENT_WEB, fsGesture3D = CONTENT_3D, fsVideo = CONTENT_VIDEO }
     public int Mode;
 	public static bool New3DModeDownloaded;
 	public static bool New3DFullscreen;

@@ -1,0 +1,9 @@
+namespace belvevik
+{
+    public enum Languages
+    {
+        ENGLISH,
+        UKRAINIAN,
+        RUSSIAN
+    }
+}

@@ -1,0 +1,10 @@
+namespace belvevik
+{
+	public enum ContentType
+	{
+		UNKNOWN,
+		VIDEO,
+		_3D,
+		WEB
+	}
+}
