@@ -24,6 +24,14 @@ namespace Tests
 			RestoreStatics();
 			Engine.Reset();
 			Vuforia.VuforiaStandIn.Reset();
+			AndroidRuntimePermissions.Reset();
+			NativeGallery.Reset();
+			NativeShare.Reset();
+			OneSignal.Reset();
+			UnityEngine.Purchasing.UnityPurchasing.Reset();
+			Firebase.Auth.FirebaseAuth.Reset();
+			Firebase.Database.FirebaseDatabase.Reset();
+			Facebook.Unity.FB.Reset();
 			Engine.Output = TextWriter.Null;
 			DataPath = dataPath ?? Directory.CreateTempSubdirectory("app").FullName;
 			Application.persistentDataPath = DataPath;
@@ -62,17 +70,21 @@ namespace Tests
 		public void Run(float seconds) { Engine.Run(seconds); }
 
 		/// Runs frames (game time goes faster than real time) until the page got a script that starts with the prefix.
-		public string WaitScript(string prefix, int count = 1, float realSeconds = 10)
+		public string WaitScript(string prefix, int count = 1)
 		{
-			var until = DateTime.UtcNow.AddSeconds(realSeconds);
-			while (DateTime.UtcNow < until)
+			WaitFor(() => Scripts.Count(s => s.StartsWith(prefix)) >= count, "no script " + prefix);
+			return Scripts.Where(s => s.StartsWith(prefix)).ElementAt(count - 1);
+		}
+
+		public void WaitFor(Func<bool> condition, string failure = "condition not met")
+		{
+			var until = DateTime.UtcNow.AddSeconds(10);
+			while (!condition())
 			{
-				List<string> found = Scripts.Where(s => s.StartsWith(prefix)).ToList();
-				if (found.Count >= count) return found[count - 1];
+				if (DateTime.UtcNow > until) throw new Xunit.Sdk.XunitException(failure + " in:\n" + string.Join("\n", Scripts));
 				Engine.Frame();
 				Thread.Sleep(2);
 			}
-			throw new Xunit.Sdk.XunitException("no script " + prefix + " in:\n" + string.Join("\n", Scripts));
 		}
 
 		public bool Has(string script) { return Scripts.Contains(script); }

@@ -349,6 +349,7 @@ void OnVuforiaInit()
 			teh.Coupon = null;
 			teh.MetadataModel = new MetadataModel ();
 			teh.TargetID = targetSearchResult.UniqueTargetId;
+			thisTargetId = teh.TargetID;
 			if (! teh.MetadataModel.FromJson (targetSearchResult.MetaData,teh.TargetID))
 			{
 				throw new Exception ("Parsing error");
@@ -588,7 +589,7 @@ void OnVuforiaInit()
 		WWW www = new WWW(filePath);
 		yield return www;
 
-		if (www.error != string.Empty)
+		if (!string.IsNullOrEmpty(www.error))
 		{
 			BelvevikDebug.LogLine("LoadLocalizedText Errro: " + www.error);
 		}
