@@ -68,6 +68,8 @@ namespace UnityEngine
 			lock (s_posted) s_posted.Clear();
 			Time.time = 0; Time.frameCount = 0; Time.timeScale = 1;
 			Running = true;
+			Input.location = new LocationService();
+			Input.gyro = new Gyroscope();
 			PlayerPrefs.Reload();
 		}
 
