@@ -12,16 +12,16 @@ namespace Tests
 {
 	public class ScanTests
 	{
-		static readonly string Targets = Path.GetFullPath("../../../../example/targets/");
+		internal static readonly string Targets = Path.GetFullPath("../../../../example/targets/");
 
-		static App Scanning(Server server = null)
+		internal static App Scanning()
 		{
 			var app = new App();
 			app.Send("uniwebview://permissions?command=set&camera=1", "uniwebview://vuforiainit?command=run", "uniwebview://scan?callback=onScan");
 			return app;
 		}
 
-		static string Metadata(string content, string coupon = "")
+		internal static string Metadata(string content, string coupon = "")
 		{
 			return "{\"Scene\": {\"Content\": [" + content + "]}" + coupon + "}";
 		}

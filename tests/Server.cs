@@ -16,6 +16,8 @@ namespace Tests
 		readonly HttpListener m_listener = new HttpListener();
 		readonly List<string> m_requests = new List<string>();
 		public readonly Dictionary<string, string> Files = new Dictionary<string, string>();
+		/// Answers wait until the gate is open.
+		public readonly System.Threading.ManualResetEventSlim Gate = new System.Threading.ManualResetEventSlim(true);
 		public readonly string Url;
 
 		public Server()
@@ -39,9 +41,10 @@ namespace Tests
 				string body = new StreamReader(context.Request.InputStream).ReadToEnd();
 				string path = context.Request.Url.AbsolutePath;
 				lock (m_requests) m_requests.Add(context.Request.HttpMethod + " " + path + " " + body);
+				Gate.Wait();
 				byte[] answer = Encoding.UTF8.GetBytes(Files.TryGetValue(path, out string file) ? file : "");
 				context.Response.StatusCode = file != null || path == "/events/" ? 200 : 404;
-				context.Response.OutputStream.Write(answer);
+				if (context.Request.HttpMethod != "HEAD") context.Response.OutputStream.Write(answer);
 				context.Response.Close();
 			}
 		}

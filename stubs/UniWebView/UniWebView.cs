@@ -108,8 +108,12 @@ public class UniWebView : MonoBehaviour
 	/// Every script run in the page so far (thread-safe copy).
 	public List<string> Scripts { get { lock (m_scripts) return new List<string>(m_scripts); } }
 
-	/// A message that the page sends (`uniwebview://path?key=value`).
-	public void ReceiveMessage(string raw) { OnMessageReceived?.Invoke(this, new UniWebViewMessage(raw)); }
+	/// A message that the page sends (`uniwebview://path?key=value`); an exception in a handler is logged, as in Unity.
+	public void ReceiveMessage(string raw)
+	{
+		UniWebViewMessage message = new UniWebViewMessage(raw);
+		Engine.Guard(() => OnMessageReceived?.Invoke(this, message));
+	}
 
 	/// The device's back button.
 	public void PressBack()

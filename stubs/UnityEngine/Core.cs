@@ -92,7 +92,7 @@ namespace UnityEngine
 	public class Object
 	{
 		internal bool m_destroyed;
-		public string name { get; set; }
+		public virtual string name { get; set; }
 
 		public static void Destroy(Object obj)
 		{
@@ -260,6 +260,7 @@ namespace UnityEngine
 		internal GameObject m_gameObject;
 		internal bool m_awoken, m_started;
 		public GameObject gameObject { get { return m_gameObject; } }
+		public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
 		public Transform transform { get { return m_gameObject.transform; } }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
@@ -269,7 +270,6 @@ namespace UnityEngine
 			Component c = (Component)MemberwiseClone();
 			c.m_gameObject = owner;
 			c.m_awoken = c.m_started = false;
-			c.name = owner.name;
 			return c;
 		}
 

@@ -105,8 +105,8 @@ namespace belvevik
                 httpWebRequest.Method = "HEAD";
                 httpWebRequest.Timeout = 2000;
                 HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
-                httpWebResponse.Close();
                 result = (httpWebResponse.StatusCode == HttpStatusCode.OK);
+                httpWebResponse.Close();
             }
             catch
             {
