@@ -1550,7 +1550,7 @@ void OnVuforiaInit()
 			if (message.Args.ContainsKey("jsondata")){
 				reference.SetRawJsonValueAsync(message.Args["jsondata"]).ContinueWith(result => {
 					if (message.Args.ContainsKey("callback")) {
-						if (result.IsCompleted) {
+						if (result.IsCompletedSuccessfully) {
 							AppManager.SendJSCallBack(message.Args["callback"] + "(\"IsCompleted\");", false, false);
 						} else if (result.IsCanceled) {
 							AppManager.SendJSCallBack(message.Args["callback"] + "(\"IsCanceled\");", false, false);
