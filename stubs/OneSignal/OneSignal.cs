@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using System.Text.Json;
 using UnityEngine;
 
 public enum OSNotificationPermission
@@ -140,12 +139,9 @@ public class OneSignal
 	// Hook: the user opens a notification whose additional data is the JSON object json.
 	public static void OpenNotification(string json)
 	{
-		Dictionary<string, object> data;
-		using (JsonDocument document = JsonDocument.Parse(json)) {
-			if (document.RootElement.ValueKind != JsonValueKind.Object)
-				throw new ArgumentException("OneSignal.OpenNotification: the payload must be a JSON object");
-			data = (Dictionary<string, object>)ToObject(document.RootElement);
-		}
+		Dictionary<string, object> data = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
+		if (data == null)
+			throw new ArgumentException("OneSignal.OpenNotification: the payload must be a JSON object");
 		OSNotificationOpenedResult result = new OSNotificationOpenedResult {
 			notification = new OSNotification { payload = new OSNotificationPayload { additionalData = data } }
 		};
@@ -183,34 +179,5 @@ public class OneSignal
 	static void PostOpened(NotificationOpened handler, OSNotificationOpenedResult result)
 	{
 		Engine.Post(() => handler(result));
-	}
-
-	static object ToObject(JsonElement element)
-	{
-		switch (element.ValueKind) {
-		case JsonValueKind.Object:
-			Dictionary<string, object> dict = new Dictionary<string, object>();
-			foreach (JsonProperty property in element.EnumerateObject())
-				dict[property.Name] = ToObject(property.Value);
-			return dict;
-		case JsonValueKind.Array:
-			List<object> list = new List<object>();
-			foreach (JsonElement item in element.EnumerateArray())
-				list.Add(ToObject(item));
-			return list;
-		case JsonValueKind.String:
-			return element.GetString();
-		case JsonValueKind.Number:
-			long l;
-			if (element.TryGetInt64(out l))
-				return l;
-			return element.GetDouble();
-		case JsonValueKind.True:
-			return true;
-		case JsonValueKind.False:
-			return false;
-		default:
-			return null;
-		}
 	}
 }
