@@ -110,7 +110,7 @@ namespace Tests
 		public void LoginGetAnswersTheStateCallbackAndTheLoginCallback()
 		{
 			var app = Signing();
-			Assert.StartsWith("onState(\"{\\\"SignedOut\\\":", app.Scripts.Last(s => s.StartsWith("onState(")));
+			Assert.Equal("onState(\"{\\\"SignedOut\\\": {}}\");", app.Scripts.Last(s => s.StartsWith("onState(")));
 			app.Send("uniwebview://createuser?email=anna%40example.com&password=secret1&login_callback=onCreate");
 			app.WaitScript("onCreate(");
 			app.Send("uniwebview://login?command=get&login_callback=onGet");

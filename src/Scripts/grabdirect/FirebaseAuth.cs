@@ -177,7 +177,7 @@ namespace belvevik
 					result_json = "{\"error\": \"Auth not ready\"}";
 				} 
 				else if (mAuth.CurrentUser == null) {
-					mAnswer = String.Empty;
+					mAnswer = "{}";
 					result_json = "{\"SignedOut\": " + mAnswer + "}";
 				}
 
