@@ -24,16 +24,25 @@ namespace Example
 			Scene.Build();
 			var clock = Stopwatch.StartNew();
 			float resumeAt = 0.25f, endAt = float.MaxValue;
+			string screen = null;
 			while (Engine.Running && Time.time < endAt)
 			{
 				while (Time.time >= resumeAt && lines.TryTake(out string line))
 				{
 					string[] words = line.Trim().Split(' ');
-					if (words[0] == "wait") resumeAt = Time.time + float.Parse(words[1], CultureInfo.InvariantCulture);
-					else if (!Scene.Run(line)) Engine.Log("unknown command: " + line);
+					try
+					{
+						if (words[0] == "wait") resumeAt = Time.time + float.Parse(words[1], CultureInfo.InvariantCulture);
+						else if (!Scene.Run(line)) Engine.Log("unknown command: " + line);
+					}
+					catch (Exception e)
+					{
+						Engine.Log("bad command: " + line + " (" + e.Message + ")");
+					}
 				}
 				if (lines.IsCompleted && endAt == float.MaxValue && Time.time >= resumeAt) endAt = Time.time + 1f;
 				Engine.Frame();
+				if (Scene.ScreenLine() != screen) Engine.Log(screen = Scene.ScreenLine());
 				int sleep = (int)(Time.time * 1000 - clock.ElapsedMilliseconds);
 				if (sleep > 0) Thread.Sleep(sleep);
 			}

@@ -87,10 +87,36 @@ namespace Example
 				case "back":
 					WebView.PressBack();
 					return true;
+				case "cloud-error":
+					GameObject.Find("CloudRecognition").GetComponent<CloudRecoBehaviour>().RaiseUpdateError(Enum.Parse<TargetFinder.UpdateState>(words[1]));
+					return true;
+				case "init-error":
+					if (Enum.TryParse(words[1], out TargetFinder.InitState cloud)) CloudRecoBehaviour.NextInitError = cloud;
+					else VuforiaRuntime.NextInitError = Enum.Parse<VuforiaUnity.InitError>(words[1]);
+					return true;
+				case "gyro":
+					SystemInfo.supportsGyroscope = words[1] == "on" ? true : words[1] == "off" ? false : throw new FormatException("on or off: " + words[1]);
+					return true;
+				case "send":
+					string[] send = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+					GameObject.Find(send[1]).SendMessage(send[2], send.Length > 3 ? send[3] : "");
+					return true;
+				case "tap":
+					GUI.Tapped = line.Trim().Substring(4).Trim();
+					return true;
 			}
 			return false;
 		}
 
+		/// What the screen shows: the page, the web view's modes, the orientation and the GUI's texts of this frame.
+		public static string ScreenLine()
+		{
+			return "screen: page " + (WebView.Shown ? "shown" : "hidden") + ", alpha " + Float(WebView.Alpha) + ", background " + WebView.BackgroundColor
+				+ ", debugging " + (UniWebView.WebContentsDebuggingEnabled ? "on" : "off") + ", immersive " + (WebView.ImmersiveMode ? "on" : "off")
+				+ ", orientation " + Screen.orientation + ", gui [" + string.Join(", ", GUI.Drawn.FindAll(d => !d.StartsWith("texture:"))) + "]";
+		}
+
 		static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+		static string Float(float f) { return f.ToString(CultureInfo.InvariantCulture); }
 	}
 }

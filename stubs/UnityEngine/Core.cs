@@ -212,6 +212,14 @@ namespace UnityEngine
 			return found;
 		}
 
+		/// Calls the method on each of the object's components that has it, as native code's UnitySendMessage does.
+		public void SendMessage(string methodName, object value)
+		{
+			bool received = false;
+			foreach (Component c in m_components.ToArray()) received |= c.Call(methodName, value);
+			if (!received) Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in Engine.Objects) if (go.name == name && go.activeInHierarchy) return go;
@@ -280,22 +288,23 @@ namespace UnityEngine
 			Call("Awake");
 		}
 
-		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
+		static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 
-		internal void Call(string method, params object[] args)
+		internal bool Call(string method, params object[] args)
 		{
 			MethodInfo m;
 			lock (s_methods)
 			{
-				if (!s_methods.TryGetValue((GetType(), method), out m))
+				if (!s_methods.TryGetValue((GetType(), method, args.Length), out m))
 				{
 					for (Type t = GetType(); t != null && m == null; t = t.BaseType)
 						m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
 							.FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-					s_methods[(GetType(), method)] = m;
+					s_methods[(GetType(), method, args.Length)] = m;
 				}
 			}
 			if (m != null) Engine.Guard(() => m.Invoke(this, args));
+			return m != null;
 		}
 	}
 

@@ -76,7 +76,14 @@ namespace UnityEngine
 		public static int maxCubemapSize { get { return 0; } }
 		public static int maxTextureSize { get { return 16384; } }
 		public static string npotSupport { get { return "Full"; } }
-		public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
+		public static string operatingSystem
+		{
+			get
+			{
+				if (Application.platform != RuntimePlatform.Android) return RuntimeInformation.OSDescription;
+				return "Android OS " + Environment.OSVersion.Version + " / API-" + AndroidJavaClass.SDK_INT + " (" + RuntimeInformation.OSDescription + ")";
+			}
+		}
 		public static OperatingSystemFamily operatingSystemFamily
 		{
 			get { return OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows : OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX : OperatingSystemFamily.Other; }

@@ -221,6 +221,8 @@ namespace UnityEngine
 		static List<string> s_current = new List<string>();
 		public static Matrix4x4 matrix = Matrix4x4.identity;
 		public static Color color = Color.white;
+		/// The text of the button that the user presses: it returns true the next time it is drawn.
+		public static string Tapped;
 
 		internal static void BeginFrame() { s_current = new List<string>(); matrix = Matrix4x4.identity; }
 		internal static void EndFrame() { Drawn = s_current; }
@@ -236,7 +238,9 @@ namespace UnityEngine
 		public static bool Button(Rect position, string text)
 		{
 			s_current.Add("button:" + text);
-			return false;
+			if (text != Tapped) return false;
+			Tapped = null;
+			return true;
 		}
 	}
 
