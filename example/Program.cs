@@ -42,7 +42,8 @@ namespace Example
 				}
 				if (lines.IsCompleted && endAt == float.MaxValue && Time.time >= resumeAt) endAt = Time.time + 1f;
 				Engine.Frame();
-				if (Scene.ScreenLine() != screen) Engine.Log(screen = Scene.ScreenLine());
+				string now = Scene.ScreenLine();
+				if (now != screen) Engine.Log(screen = now);
 				int sleep = (int)(Time.time * 1000 - clock.ElapsedMilliseconds);
 				if (sleep > 0) Thread.Sleep(sleep);
 			}
