@@ -57,6 +57,7 @@ public class PermissionsAll : MonoBehaviour
 				);
 			}
 		}
+		osVersion.Dispose();
 		if (name == "bluetooth"){
 		}
 		if (name == "push"){

@@ -1,5 +1,6 @@
 // The content of a recognised picture: video, 3D models, barcodes; and the camera, the app's pause and the
 // cloud's errors, through the scene the example builds.
+using System.Globalization;
 using System.Linq;
 using belvevik;
 using UnityEngine;
@@ -87,6 +88,7 @@ namespace Tests
 		[Fact]
 		public void AModelIsPlacedAnimatedAndMovedOnThePictureAndInFullscreen()
 		{
+			CultureInfo.CurrentCulture = new CultureInfo("uk-UA");
 			var app = Scanning();
 			app.Send("target t-8 " + Targets + "3d.json");
 			app.WaitScript(Event("3DLoaded"));
@@ -172,7 +174,8 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData("qr.png", "[QR_CODE,EAN_13]", "QR_CODE, barcode=https://bravevan.app/qr")]
+		[InlineData("qr.png", "[QR_CODE,EAN_13]", "QR_CODE, barcode=https:\\/\\/bravevan.app\\/qr")]
+		[InlineData("quote.png", "[QR_CODE]", "QR_CODE, barcode={\\\"coupon\\\": \\\"g-7\\\"}")]
 		[InlineData("ean13.png", "[EAN_13]", "EAN_13, barcode=4820000123457")]
 		public void ABarcodeInFrontOfTheCameraGoesToTheScanCallback(string picture, string codes, string found)
 		{

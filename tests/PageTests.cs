@@ -79,7 +79,7 @@ namespace Tests
 			app.Send("uniwebview://version?command=get&callback=onVersion", "uniwebview://version_info?callback=onInfo");
 			Assert.True(app.Has("onVersion(\"" + Constants.APPLICATION_VERSION + "\");"));
 			string info = app.WaitScript("onInfo(");
-			Assert.Contains("version: " + Constants.APPLICATION_VERSION + ",bundle: " + Constants.BundleCodeVersion + ",os_version: Android: ", info);
+			Assert.StartsWith("onInfo('{\\\"version\\\": \\\"" + Constants.APPLICATION_VERSION + "\\\",\\\"bundle\\\": \\\"" + Constants.BundleCodeVersion + "\\\",\\\"os_version\\\": \\\"Android: ", info);
 		}
 
 		[Fact]

@@ -70,7 +70,7 @@ namespace Tests
 			var app = Scanning();
 			using (var server = new Server())
 			{
-				app.Send("location 50.25 30.5", "target t-1 " + Targets + "web.json");
+				app.Send("location 50.25 30.5", "uniwebview://permissions?command=set&location=1", "target t-1 " + Targets + "web.json");
 				string scan = app.WaitScript("onScan(");
 				Assert.Contains("https:\\/\\/bravevan.app\\/page", scan);
 				Assert.EndsWith("\", \"InstallationID=" + PlayerPrefs.GetString("InstallationID") + ", TargetID=t-1, AppName=" + Constants.APP_ID + ", Latitude=50.25, Longitude=30.5\");", scan);

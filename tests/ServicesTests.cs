@@ -121,9 +121,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void LogoutCallsTheAuthCallbackWithSignedOut()
+		public void ACancelledGoogleSignInIsToldAndLogoutCallsTheAuthCallbackWithSignedOut()
 		{
 			var app = Signing();
+			Google.GoogleSignIn.CancelNextSignIn = true;
+			app.Send("uniwebview://login?command=google&login_callback=onCancel");
+			Assert.Equal("onCancel(\"{\\\"Cancelled\\\":\\\"\\\"}\");", app.WaitScript("onCancel("));
 			app.Send("uniwebview://login?command=google&login_callback=onLogin");
 			app.WaitScript("_auth_callback('{\\\"SignedIn\\\"");
 			app.Send("uniwebview://logout");
@@ -135,10 +138,10 @@ namespace Tests
 		public void DatabaseWriteThenReadAndAUserNeverWrittenHasNoData()
 		{
 			var app = new App();
-			app.Send("uniwebview://database?command=write&user_id=u1&jsondata=%7B%22name%22%3A%22Olena%22%2C%22age%22%3A30%7D&callback=onWrite");
+			app.Send("uniwebview://database?command=write&user_id=u1&jsondata=%7B%22name%22%3A%22D%27Arcy%22%2C%22age%22%3A30%7D&callback=onWrite");
 			Assert.Equal("onWrite(\"IsCompleted\");", app.WaitScript("onWrite("));
 			app.Send("uniwebview://database?command=read&user_id=u1&callback=onRead", "uniwebview://database?command=read&user_id=u2&callback=onNone");
-			Assert.Equal("onRead('{\"name\":\"Olena\",\"age\":30}')", app.WaitScript("onRead("));
+			Assert.Equal("onRead('{\\\"name\\\":\\\"D\\'Arcy\\\",\\\"age\\\":30}')", app.WaitScript("onRead("));
 			Assert.Equal("onNone('{\"u2\": \"no data\"}')", app.WaitScript("onNone("));
 			app.Send("uniwebview://database?command=write&user_id=u1&jsondata=not%20json&callback=onWrite");
 			Assert.Equal("onWrite(\"IsFaulted\");", app.WaitScript("onWrite(", 2));
@@ -204,11 +207,15 @@ namespace Tests
 		public void LocationGrantedStartsTheServiceAndGetLocationGivesThePosition()
 		{
 			var app = new App();
-			app.Send("location 48.5 24.25", "uniwebview://permissions?command=set&location=1");
+			PlayerPrefs.SetFloat(Persistent.LATITUDE, 50.5f);
+			PlayerPrefs.SetFloat(Persistent.LONGITUDE, 30.25f);
+			app.Send("location 48.5 24.25", "uniwebview://getlocation?location_callback=onLoc");
+			Assert.Equal("onLoc(\"{\\\"Latitude\\\" : \\\"50.5\\\", \\\"Longitude\\\" : \\\"30.25\\\"}\");", app.WaitScript("onLoc("));
+			app.Send("uniwebview://permissions?command=set&location=1");
 			app.WaitFor(() => Input.location.status == LocationServiceStatus.Running, "location service not started");
 			Assert.Equal(1, PlayerPrefs.GetInt(Persistent.HAS_STARTED));
 			app.Send("uniwebview://getlocation?location_callback=onLoc");
-			Assert.Equal("onLoc(\"{\\\"Latitude\\\" : \\\"48.5\\\", \\\"Longitude\\\" : \\\"24.25\\\"}\");", app.WaitScript("onLoc("));
+			Assert.Equal("onLoc(\"{\\\"Latitude\\\" : \\\"48.5\\\", \\\"Longitude\\\" : \\\"24.25\\\"}\");", app.WaitScript("onLoc(", 2));
 			Assert.Equal(48.5f, PlayerPrefs.GetFloat(Persistent.LATITUDE));
 		}
 

@@ -4,6 +4,8 @@
 // Hook (not Firebase's): FirebaseDatabase.Reset() empties the tree.
 using System;
 using System.Collections.Generic;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
@@ -75,7 +77,7 @@ namespace Firebase.Database
 					if (obj == null || !obj.TryGetPropertyValue(key, out node))
 						return null;
 				}
-				return node == null ? null : node.ToJsonString();
+				return node == null ? null : node.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
 			}
 		}
 	}

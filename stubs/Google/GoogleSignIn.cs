@@ -1,8 +1,10 @@
 // Stand-in for the Google Sign-In plugin for Unity (namespace Google; sign-in, not rebuilt): SignIn() completes
 // on another thread with the one Google user of this device and a new ID token each time
 // ("google:<user id>:<random>", which the Firebase stand-in reads). It needs GoogleSignIn.Configuration set.
+// Hook (not Google's): CancelNextSignIn, the user closes the next sign-in; its task ends cancelled.
 using System;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Google
@@ -41,6 +43,7 @@ namespace Google
 		static readonly object s_lock = new object();
 		static readonly GoogleSignIn s_instance = new GoogleSignIn();
 		static GoogleSignInConfiguration s_configuration;
+		public static bool CancelNextSignIn;
 
 		public static GoogleSignInConfiguration Configuration
 		{
@@ -57,6 +60,10 @@ namespace Google
 		public Task<GoogleSignInUser> SignIn()
 		{
 			GoogleSignInConfiguration config = Configuration;
+			if (CancelNextSignIn) {
+				CancelNextSignIn = false;
+				return Task.FromCanceled<GoogleSignInUser>(new CancellationToken(true));
+			}
 			return Task.Run(() => {
 				if (config == null)
 					throw new InvalidOperationException("GoogleSignIn.Configuration must be set before signing in");

@@ -100,6 +100,8 @@ public class UniWebView : MonoBehaviour
 
 	public void EvaluateJavaScript(string jsString, Action<UniWebViewNativeResultPayload> completionHandler = null)
 	{
+		if (Engine.MainThread != null && System.Threading.Thread.CurrentThread != Engine.MainThread)
+			throw new UnityException("EvaluateJavaScript can only be called from the main thread.");
 		lock (m_scripts) m_scripts.Add(jsString);
 		Engine.Log("JS> " + jsString);
 		completionHandler?.Invoke(new UniWebViewNativeResultPayload());

@@ -10,12 +10,19 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+	public class UnityException : Exception
+	{
+		public UnityException(string message) : base(message) { }
+	}
+
 	public static class Engine
 	{
 		public const float DeltaTime = 0.05f;
 		public static bool Running = true;
 		public static TextWriter Output = Console.Out;
 		public static event Action BeforeFrame;
+		/// The thread that runs the frames: most of the engine's API may be called only from it.
+		public static System.Threading.Thread MainThread;
 		internal static readonly List<GameObject> Objects = new List<GameObject>();
 		static readonly List<Action> s_posted = new List<Action>();
 		static readonly object s_lock = new object();
@@ -32,6 +39,7 @@ namespace UnityEngine
 
 		public static void Frame()
 		{
+			MainThread = System.Threading.Thread.CurrentThread;
 			Time.time += DeltaTime;
 			Time.frameCount++;
 			List<Action> posted;
@@ -201,6 +209,8 @@ namespace UnityEngine
 
 		public T GetComponent<T>()
 		{
+			if (!typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsInterface)
+				throw new ArgumentException("GetComponent requires that the requested component '" + typeof(T).Name + "' derives from MonoBehaviour or Component or is an interface.");
 			foreach (Component c in m_components) if (c is T t && !c.m_destroyed) return t;
 			return default(T);
 		}

@@ -28,7 +28,13 @@ namespace UnityEngine
 	{
 		public bool isEnabledByUser { get; set; }
 		public LocationServiceStatus status { get; private set; }
-		public LocationInfo lastData { get; set; }
+		LocationInfo m_lastData;
+		// zero while the service doesn't run
+		public LocationInfo lastData
+		{
+			get { return status == LocationServiceStatus.Running ? m_lastData : default(LocationInfo); }
+			set { m_lastData = value; }
+		}
 		public void Start() { status = isEnabledByUser ? LocationServiceStatus.Running : LocationServiceStatus.Failed; }
 		public void Stop() { status = LocationServiceStatus.Stopped; }
 	}
@@ -159,10 +165,11 @@ namespace UnityEngine
 		}
 	}
 
-	public class AndroidJavaObject
+	public class AndroidJavaObject : IDisposable
 	{
 		protected readonly string m_className;
 		public AndroidJavaObject(string className) { m_className = className; }
+		public void Dispose() { }
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject

@@ -168,8 +168,8 @@ namespace UnityEngine
 		public void Dispose() { }
 	}
 
-	/// A bundle is a JSON object: asset name → a list of component names (a model prefab: "Animator", "Avatar")
-	/// or one type name ("RuntimeAnimatorController").
+	/// A bundle is a JSON object: asset name → a list of component names (a model prefab: "Animator", "Avatar"
+	/// for an animator with its avatar) or one type name ("Avatar", "RuntimeAnimatorController").
 	public class AssetBundle : Object
 	{
 		readonly Dictionary<string, Object> m_assets = new Dictionary<string, Object>();
@@ -186,10 +186,11 @@ namespace UnityEngine
 					{
 						var prefab = new GameObject(p.Name, true);
 						foreach (JsonElement c in p.Value.EnumerateArray())
-							prefab.AddComponent(c.GetString() == "Avatar" ? typeof(Avatar) : typeof(Animator));
-						if (prefab.GetComponent<Animator>() != null) prefab.GetComponent<Animator>().avatar = prefab.GetComponent<Avatar>();
+							if (c.GetString() == "Avatar") prefab.GetComponent<Animator>().avatar = new Avatar { name = p.Name + "Avatar" };
+							else prefab.AddComponent<Animator>();
 						bundle.m_assets[p.Name] = prefab;
 					}
+					else if (p.Value.GetString() == "Avatar") bundle.m_assets[p.Name] = new Avatar { name = p.Name };
 					else bundle.m_assets[p.Name] = new RuntimeAnimatorController { name = p.Name };
 				}
 			}
@@ -201,6 +202,7 @@ namespace UnityEngine
 		}
 
 		public Object LoadAsset(string name) { return m_assets.TryGetValue(name, out Object o) ? o : null; }
+		public T[] LoadAllAssets<T>() where T : Object { return m_assets.Values.OfType<T>().ToArray(); }
 		public void Unload(bool unloadAllLoadedObjects) { unloaded = true; }
 	}
 
@@ -278,7 +280,7 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer { }
 
-	public class Avatar : Component { }
+	public class Avatar : Object { }
 
 	public class RuntimeAnimatorController : Object { }
 

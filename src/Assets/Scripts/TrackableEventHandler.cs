@@ -123,7 +123,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 			{
 				Instantiate3D();
 			} 
-			else 
+			else if ((Mode & CONTENT_VIDEO) > 0)
 			{
 				InstantiatePlayer();
 			}
@@ -214,6 +214,8 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 			VPController.instance.url = MetadataModel.VideoContent.VideoUrl;
 					        
 			VPController.SetActive(w, h);
+			VPController.instance.errorReceived -= OnErrorHandler;
+			VPController.instance.loopPointReached -= OnEndHandler;
 			VPController.instance.errorReceived += OnErrorHandler;
 			VPController.instance.loopPointReached += OnEndHandler;
 			   
@@ -480,7 +482,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                                 {
                                     if (mAnim.avatar == null)
                                     {
-                                        mAnim.avatar = mTmpObject.GetComponent<Avatar>();
+                                        mAnim.avatar = mBundle.LoadAllAssets<Avatar>().FirstOrDefault();
                                     }
                                     if (mAnim.avatar != null)
                                     {
@@ -491,8 +493,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                                             if (mAnim.runtimeAnimatorController != null)
                                             {
                                                 var enumerator = _3DC.BundleAnimations.Keys.GetEnumerator();
-                                                enumerator.MoveNext();
-                                                if (_3DC.BundleAnimations[enumerator.Current] != null)
+                                                if (enumerator.MoveNext() && _3DC.BundleAnimations[enumerator.Current] != null)
                                                 {
                                                     mAnim.SetTrigger(_3DC.BundleAnimations[enumerator.Current].ToString());
                                                 }

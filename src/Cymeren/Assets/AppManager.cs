@@ -14,14 +14,17 @@ public class AppManager : MonoBehaviour
 	}
 
 	// Scripts are held here until the web view exists and, for the app's own fixed functions, until
-	// its page has loaded. SendJSCallBack may be called from Task continuations on other threads.
+	// its page has loaded. SendJSCallBack may be called from Task continuations on other threads: their
+	// scripts are held too, for Update on the main thread.
 	private static readonly object m_lock = new object();
 	private static readonly Queue<PendingScript> m_pending = new Queue<PendingScript>();
 	private static UniWebView m_watchedWebView;
 	private static bool m_pageLoaded;
+	private static System.Threading.Thread m_mainThread;
 
 	void Awake()
 	{
+		m_mainThread = System.Threading.Thread.CurrentThread;
 		lock (m_lock)
 		{
 			m_pending.Clear();
@@ -52,7 +55,7 @@ public class AppManager : MonoBehaviour
 	{
 		lock (m_lock)
 		{
-			UniWebView webView = CurrentWebView();
+			UniWebView webView = System.Threading.Thread.CurrentThread == m_mainThread ? CurrentWebView() : null;
 			if (webView == null || m_pending.Count > 0 || (afterPageLoad && !m_pageLoaded))
 			{
 				m_pending.Enqueue(new PendingScript { Js = js, Silent = silent, AfterPageLoad = afterPageLoad });

@@ -449,7 +449,7 @@ void OnVuforiaInit()
 	        m_ObjectTracker.TargetFinder.ClearTrackables (false);
 	        ImageTargetBehaviour trackable = m_ObjectTracker.TargetFinder.EnableTracking (targetSearchResult, m_ParentOfImageTargetTemplate);
 	        DeviceTracker track = TrackerManager.Instance.GetTracker<DeviceTracker> ();
-	        if (teh.MetadataModel.ExtendedTracking){
+	        if (teh.MetadataModel != null && teh.MetadataModel.ExtendedTracking){
 		        track.Start();
 	        } else {
 		        track.Stop();
@@ -708,7 +708,7 @@ void OnVuforiaInit()
 						{
                             Helper.StopScanning();
 							m_barcode_from_browser_found = true;
-							AppManager.SendJSCallBack (m_scan_callback + "(\"[Content: bartype=" + result.BarcodeFormat + ", barcode=" + result.Text + "]\");", false, false);
+							AppManager.SendJSCallBack (m_scan_callback + "(\"[Content: bartype=" + result.BarcodeFormat + ", barcode=" + Helper.escape_json(result.Text) + "]\");", false, false);
 							m_scan_callback = string.Empty;
 							m_barCodeReader = null;
 						}
@@ -930,7 +930,7 @@ void OnVuforiaInit()
 		}
                 break;
             case "3d":
-				float offset = message.Args.ContainsKey("offset")? float.Parse(message.Args["offset"]) : 0.0f;
+				float offset = message.Args.ContainsKey("offset")? float.Parse(message.Args["offset"], System.Globalization.CultureInfo.InvariantCulture) : 0.0f;
 				if (message.Args.ContainsKey("command") && message.Args["command"].Equals("action"))
 				{
 					if (message.Args.ContainsKey("name"))
@@ -1140,6 +1140,7 @@ void OnVuforiaInit()
 				m_send_callback = message.Args ["screen_callback"];
                     Texture2D screenShotTexture = ScreenShotProvider.AddWatermark(ScreenCapture.CaptureScreenshotAsTexture());
                     AppManager.SendJSCallBack(m_send_callback + "(\"" + System.Convert.ToBase64String(screenShotTexture.EncodeToJPG()) + "\");", false, false);
+                    Destroy(screenShotTexture);
                     CloseFullscreen();
                 }
                 break;
@@ -1304,6 +1305,7 @@ void OnVuforiaInit()
 						{
 							Texture2D downFile = NativeGallery.LoadImageAtPath(path, 1024);
 							AppManager.SendJSCallBack(message.Args["getimage_callback"] + "(\"" + System.Convert.ToBase64String(downFile.EncodeToJPG()) + "\");", false, false);
+							Destroy(downFile);
 						}
 					}, string.Empty, "image/*");
                 }
@@ -1528,7 +1530,7 @@ void OnVuforiaInit()
 			else if (task.IsCompleted) {
 				if (message.Args.ContainsKey("callback")){
 					if (task.Result != null){
-						AppManager.SendJSCallBack(message.Args["callback"] + "('" + task.Result.GetRawJsonValue() + "')", false, false);
+						AppManager.SendJSCallBack(message.Args["callback"] + "('" + Helper.FixJson(task.Result.GetRawJsonValue() ?? string.Empty) + "')", false, false);
 					} else {
 						AppManager.SendJSCallBack(message.Args["callback"] + "('{\"" + userID +"\": \"no data\"}')", false, false);
 					}

@@ -110,6 +110,8 @@ namespace belvevik
 					}
 					catch (Exception e) {
 						BelvevikDebug.LogLine ("case Provider.FireBase: " + e.Message);	
+						CloudRecoEventHandler.Instance.UserToWeb (SingleFieldJson ("Error", e.Message));
+						result = false;
 					}
 
 			break;
@@ -130,8 +132,8 @@ namespace belvevik
 				Google.GoogleSignIn.Configuration.RequestIdToken = true;
 
 
-				Google.GoogleSignIn.DefaultInstance.SignIn().ContinueWith(result => {
-					OnAuthenticationFinishedGoogle(result);
+				Google.GoogleSignIn.DefaultInstance.SignIn().ContinueWith(task => {
+					OnAuthenticationFinishedGoogle(task);
 				});
 			break;
 
@@ -219,7 +221,7 @@ namespace belvevik
 		void OnAuthenticationFinishedGoogle(Task<GoogleSignInUser> task) {
 			string result_json = String.Empty;
 			if (task.IsCanceled) {
-				result_json = SingleFieldJson ("Cancelled", task.Exception.InnerExceptions[0].Message);
+				result_json = SingleFieldJson ("Cancelled", GetFireBaseError (task.Exception));
 			} else if (task.IsFaulted) {
 				result_json = SingleFieldJson ("Error", task.Exception.InnerExceptions[0].Message);
 			} else {

@@ -37,7 +37,7 @@ public class BelvevikDebug : MonoBehaviour
         }
 
         DebugLog.Add("---: " + m);
-        textLog.text = string.Join("\n", DebugLog.ToArray());
+        if (textLog != null) textLog.text = string.Join("\n", DebugLog.ToArray());
     }
 
     public static void LogLine(params string[] m)
@@ -48,7 +48,7 @@ public class BelvevikDebug : MonoBehaviour
         }
 
         DebugLog.Add("-: " + string.Join(" ", m));
-        textLog.text = string.Join("\n", DebugLog.ToArray());
+        if (textLog != null) textLog.text = string.Join("\n", DebugLog.ToArray());
     }
 
     public static void LogLine(params object[] m)
@@ -59,7 +59,7 @@ public class BelvevikDebug : MonoBehaviour
         }
 
         DebugLog.Add("-: " + string.Join(" ", m.Select(x => x.ToString()).ToArray()));
-        textLog.text = string.Join("\n", DebugLog.ToArray());
+        if (textLog != null) textLog.text = string.Join("\n", DebugLog.ToArray());
     }
 
     public static void Log(string message)
@@ -80,6 +80,7 @@ public class BelvevikDebug : MonoBehaviour
 
     public static void SwitchDebug()
     {
+        if (textLog == null) return;
         if (isDebug)
         {
             textLog.gameObject.SetActive(true);

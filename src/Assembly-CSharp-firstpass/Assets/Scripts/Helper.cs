@@ -346,10 +346,10 @@ namespace belvevik
                 text = "OS: " + SystemInfo.operatingSystem.Replace("iPhone OS ", string.Empty);
             }
             string text2 = "{";
-            text2 = text2 + "version: " + Constants.APPLICATION_VERSION + ",";
+            text2 = text2 + "\"version\": \"" + Constants.APPLICATION_VERSION + "\",";
             string text3 = text2;
-            text2 = text3 + "bundle: " + Constants.BundleCodeVersion + ",";
-            text2 = text2 + "os_version: " + text;
+            text2 = text3 + "\"bundle\": \"" + Constants.BundleCodeVersion + "\",";
+            text2 = text2 + "\"os_version\": \"" + text + "\"";
             return text2 + "}";
         }
 

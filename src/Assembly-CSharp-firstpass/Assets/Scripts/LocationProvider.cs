@@ -52,7 +52,7 @@ namespace belvevik
             {
                 yield break;
             }
-            if (Input.location.status == LocationServiceStatus.Initializing)
+            if (Input.location.status == LocationServiceStatus.Running)
             {
                 PermissionsAll.PermissionChanged();
             }
@@ -77,7 +77,7 @@ namespace belvevik
             {
                 belvevikLocationInfo = getInfo();
             }
-            else if (Input.location.status == LocationServiceStatus.Failed)
+            else if (Input.location.status != LocationServiceStatus.Running)
             {
                 belvevikLocationInfo = getInfo();
             }
