@@ -133,7 +133,7 @@ namespace Tests
 				foreach (int version in new[] { 3, 4 })
 				{
 					app.Send("uniwebview://fullscreen?command=off", "uniwebview://scan?callback=onScan", "target t-9 " + Model(server.Url + "robot.bundle", ", \"bundleVersion\": " + version));
-					app.WaitFor(() => TrackableEventHandler.New3DModeDownloaded);
+					app.WaitFor(() => TrackableEventHandler.New3DModelDownloaded);
 				}
 				Assert.Equal(2, server.Requests.Count(r => r.StartsWith("GET /robot.bundle")));
 			}

@@ -22,7 +22,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 	public const int CONTENT_WEB = 1, CONTENT_3D = 2, CONTENT_3D_WEB = 3, CONTENT_VIDEO = 4, CONTENT_VIDEO_WEB = 5, CONTENT_FORBIDDEN1 = 6, CONTENT_FORBIDDEN2 = 7;
     public enum FsMode { fsNone = 0, fsContent = CONTENT_WEB, fsGesture3D = CONTENT_3D, fsVideo = CONTENT_VIDEO }
     public int Mode;
-	public static bool New3DModeDownloaded;
+	public static bool New3DModelDownloaded;
 	public static bool New3DFullscreen;
 
     private TrackableBehaviour mTrackableBehaviour;
@@ -141,7 +141,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 					if (Constants.FULLSCREEN_ENABLED) 
 					{
 						New3DFullscreen = true;
-						if (m3DObject != null && New3DModeDownloaded) 
+						if (m3DObject != null && New3DModelDownloaded) 
 						{
 							_3DContent _3dc = MetadataModel._3DContent;
 							m3DObject.SetActive(true);
@@ -351,7 +351,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
         Mode = 0;
 		NewFullscreen = false;
         New3DFullscreen = false;
-        New3DModeDownloaded = false;
+        New3DModelDownloaded = false;
 		
         HasBeenFound = false;
         PlayBack = false;
@@ -377,7 +377,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 
     public void TriggerAnimation(string name)
     {
-        if ((Mode & CONTENT_3D) > 0 && New3DModeDownloaded && mAnim != null && MetadataModel._3DContent.BundleAnimations.ContainsKey(name))
+        if ((Mode & CONTENT_3D) > 0 && New3DModelDownloaded && mAnim != null && MetadataModel._3DContent.BundleAnimations.ContainsKey(name))
         {
             mAnim.SetTrigger(MetadataModel._3DContent.BundleAnimations[name].ToString());
         }
@@ -433,7 +433,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                             video360Object.transform.localRotation = Quaternion.Euler(_3DC.BundleAngleX, _3DC.BundleAngleY, _3DC.BundleAngleZ);
                             AnalyticsEvent obj_created = new AnalyticsEvent (EVENTS._3DLoaded, TargetID);
                             AppManager.SendJSCallBack ("_analytics_callback(\"" + Helper.escape_json (obj_created.JSON) + "\");", true, true);
-							New3DModeDownloaded = true;
+							New3DModelDownloaded = true;
                         }
                         else
                         {
@@ -468,7 +468,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                                 m3DObject.transform.localRotation = Quaternion.Euler(_3DC.BundleFullscreenAngleX, _3DC.BundleFullscreenAngleY, _3DC.BundleFullscreenAngleZ);
                                 Helper.GetObjectTracker().TargetFinder.ClearTrackables(false);
                             }
-							New3DModeDownloaded = true;
+							New3DModelDownloaded = true;
                             AnalyticsEvent obj_created = new AnalyticsEvent (EVENTS._3DLoaded, TargetID);
                             AppManager.SendJSCallBack ("_analytics_callback(\"" + Helper.escape_json (obj_created.JSON) + "\");", true, true);
                             if (!string.IsNullOrEmpty(_3DC.BundleAnimatorController))

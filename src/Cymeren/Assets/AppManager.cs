@@ -80,7 +80,7 @@ public class AppManager : MonoBehaviour
 	}
 
 	// While the camera is off the page gets an opaque background in place of the camera picture.
-	public static void BackgroudCamera(bool off)
+	public static void BackgroundCamera(bool off)
 	{
 		UniWebView webView = CurrentWebView();
 		if (webView != null)
@@ -102,7 +102,7 @@ public class AppManager : MonoBehaviour
 	private static UniWebView CurrentWebView()
 	{
 		CloudRecoEventHandler handler = CloudRecoEventHandler.Instance;
-		return handler != null ? handler.geWebView() : null;
+		return handler != null ? handler.GetWebView() : null;
 	}
 
 	private static void Watch(UniWebView webView)

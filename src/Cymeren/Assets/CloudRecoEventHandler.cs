@@ -169,7 +169,7 @@ public class CloudRecoEventHandler : MonoBehaviour, ICloudRecoEventHandler
 			m_guiErrorIcon.SetActive(Error && ! MessageBox.IsModalWindowOpened);
 			if (Constants.SPINNER_ENABLED)
 			{
-				m_guiSpinnerIcon.SetActive((teh.NewFullscreen || teh.HasBeenFound || TrackableEventHandler.New3DFullscreen) && (!TrackableEventHandler.New3DModeDownloaded && ! Error && ! teh.PlayBack) && !MessageBox.IsModalWindowOpened);
+				m_guiSpinnerIcon.SetActive((teh.NewFullscreen || teh.HasBeenFound || TrackableEventHandler.New3DFullscreen) && (!TrackableEventHandler.New3DModelDownloaded && ! Error && ! teh.PlayBack) && !MessageBox.IsModalWindowOpened);
 			}
 		    	
 			// Barcode reader section
@@ -236,7 +236,7 @@ void OnVuforiaInit()
     }
 	
     #region UI
-    public UniWebView geWebView(){
+    public UniWebView GetWebView(){
     	return m_webview;
     }
 	public void OnInitialized(){
@@ -579,7 +579,7 @@ void OnVuforiaInit()
 		return false;
 	}
 
-	IEnumerator LoadLocalizedTextOnAndroid(string callBackName)
+	IEnumerator LoadLocalizedText(string callBackName)
 	{
 		string filePath = Application.streamingAssetsPath + "/localisation/" + Constants.PREFIX + "-i18n.json";
 		if (Application.platform == RuntimePlatform.IPhonePlayer)
@@ -1261,14 +1261,14 @@ void OnVuforiaInit()
 								
                             CameraDevice.Instance.Stop();
                             CameraDevice.Instance.Deinit();
-                            AppManager.BackgroudCamera(true);
+                            AppManager.BackgroundCamera(true);
 
                             break;
                         case "on":
                             CameraDevice.Instance.Init();
                             CameraDevice.Instance.Start();
                             StartCoroutine(Helper.TriggerAutoFocusAndEnableContinuousFocusIfSet());
-                            AppManager.BackgroudCamera(false);
+                            AppManager.BackgroundCamera(false);
                             break;
                     }
                 }
@@ -1454,7 +1454,7 @@ void OnVuforiaInit()
                 if (message.Args.ContainsKey("callback_name"))
                 {
                     string callback_name = message.Args["callback_name"];
-                    string info = MiniJSON.Json.Serialize(Helper.GetSystenInfoJsonString());
+                    string info = MiniJSON.Json.Serialize(Helper.GetSystemInfo());
                     AppManager.SendJSCallBack(callback_name + "('" + info + "')", false, false);
                 }
                 break;
@@ -1477,7 +1477,7 @@ void OnVuforiaInit()
             case "get_i18n":
 			if (message.Args.ContainsKey("callback"))
 			{
-				StartCoroutine(LoadLocalizedTextOnAndroid(message.Args["callback"]));
+				StartCoroutine(LoadLocalizedText(message.Args["callback"]));
 			}
 			break;
 		case "version_info":

@@ -225,7 +225,7 @@ namespace belvevik
             return result;
         }
 
-        public static System.Collections.Generic.Dictionary<string, string> GetSystenInfoJsonString()
+        public static System.Collections.Generic.Dictionary<string, string> GetSystemInfo()
         {
             System.Collections.Generic.Dictionary<string, string> dictionary = new System.Collections.Generic.Dictionary<string, string>();
             dictionary.Add("batteryLevel", SystemInfo.batteryLevel.ToString());

@@ -235,10 +235,10 @@ public class VPController : MonoBehaviour
             }
         }
 
-        StartCoroutine(StarVideo());
+        StartCoroutine(ShowVideo());
     }
 
-    IEnumerator StarVideo()
+    IEnumerator ShowVideo()
     {
         yield return new WaitForSeconds(0.5f);
         if (instance.enabled)
