@@ -29,7 +29,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
     private GameObject mCamera;
     private GameObject mImageTarget;
     private AssetBundle mBundle;
-    private GameObject m3DObject, mTmpObject;
+    private GameObject m3DObject, mModelObject;
     private Animator mAnim;
     private _3DContent m3DContent;
     private GameObject video360Object;
@@ -390,16 +390,16 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
             mBundle.Unload(true);
         }
         
-        var url1 = url;
+        var bundleUrl = url;
         
         if (!url.Contains("://")) 
         {
-            url1 = Path.Combine(Application.streamingAssetsPath, url1); 
+            bundleUrl = Path.Combine(Application.streamingAssetsPath, bundleUrl); 
         }
         
-        BelvevikDebug.Log (url1);
+        BelvevikDebug.Log (bundleUrl);
 
-        using (WWW www = WWW.LoadFromCacheOrDownload (url1, version))
+        using (WWW www = WWW.LoadFromCacheOrDownload (bundleUrl, version))
         {
             yield return www;
             if (www.error != null)
@@ -442,13 +442,13 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                     }
                     else
                     {
-                        if (mTmpObject != null)
+                        if (mModelObject != null)
                         {
-                            Destroy(mTmpObject);
+                            Destroy(mModelObject);
                         }
-						mTmpObject = Instantiate(mBundle.LoadAsset(bundleName)) as GameObject;
+						mModelObject = Instantiate(mBundle.LoadAsset(bundleName)) as GameObject;
 						m3DObject = new GameObject();
-						mTmpObject.transform.parent = m3DObject.transform;
+						mModelObject.transform.parent = m3DObject.transform;
                         if (m3DObject != null)
                         {
                             if (!New3DFullscreen)
@@ -473,10 +473,10 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                             AppManager.SendJSCallBack ("_analytics_callback(\"" + Helper.escape_json (obj_created.JSON) + "\");", true, true);
                             if (!string.IsNullOrEmpty(_3DC.BundleAnimatorController))
                             {
-                                mAnim = mTmpObject.GetComponent<Animator>();
+                                mAnim = mModelObject.GetComponent<Animator>();
                                 if (mAnim == null)
                                 {
-                                    mAnim = mTmpObject.AddComponent<Animator>();
+                                    mAnim = mModelObject.AddComponent<Animator>();
                                 }
                                 if (mAnim != null)
                                 {

@@ -309,14 +309,14 @@ void OnVuforiaInit()
 		{
 			m_target_from_browser_found = true;
 			m_force_scanner_from_browser = false;
-			string installation_feats_info = string.Empty;
-			installation_feats_info += Persistent.INSTALLATION_ID + "=" + Persistent.GetStringValue (Persistent.INSTALLATION_ID);
-			installation_feats_info += ", TargetID=" + TrackableEventHandler.Instance.TargetID;
-            installation_feats_info += ", AppName=" + Constants.APP_ID;
+			string installation_info = string.Empty;
+			installation_info += Persistent.INSTALLATION_ID + "=" + Persistent.GetStringValue (Persistent.INSTALLATION_ID);
+			installation_info += ", TargetID=" + TrackableEventHandler.Instance.TargetID;
+            installation_info += ", AppName=" + Constants.APP_ID;
             BelvevikLocationInfo loc = LocationProvider.GetLocation();
-            installation_feats_info += ", Latitude=" + loc.latitude.ToString(CultureInfo.InvariantCulture);
-            installation_feats_info += ", Longitude=" + loc.longitude.ToString(CultureInfo.InvariantCulture);
-			AppManager.SendJSCallBack(m_scan_callback+"(\"" + Helper.escape_json(metadata) +  "\", \"" + installation_feats_info + "\");", false, false);
+            installation_info += ", Latitude=" + loc.latitude.ToString(CultureInfo.InvariantCulture);
+            installation_info += ", Longitude=" + loc.longitude.ToString(CultureInfo.InvariantCulture);
+			AppManager.SendJSCallBack(m_scan_callback+"(\"" + Helper.escape_json(metadata) +  "\", \"" + installation_info + "\");", false, false);
 			m_scan_callback = string.Empty;
             AnalyticsEvent analyticsEvent = new AnalyticsEvent(EVENTS.PlaybackStart, TrackableEventHandler.Instance.TargetID);
             StartCoroutine(AnalyticsProvider.PostEvent(analyticsEvent));
@@ -633,7 +633,7 @@ void OnVuforiaInit()
 		m_send_content_requested = true;
 	}
 
-	void initializeBarCodeReader (String[] formatsNew) 
+	void initializeBarCodeReader (String[] formatNames) 
 	{
 		Dictionary<string,BarcodeFormat> allBarcodeFormats=new Dictionary<string, BarcodeFormat>();
 		allBarcodeFormats.Add ("AZTEC", BarcodeFormat.AZTEC);
@@ -661,13 +661,13 @@ void OnVuforiaInit()
 		DecodingOptions opts = new DecodingOptions();
 		List<BarcodeFormat> formats=new List<BarcodeFormat>();
 
-		if (formatsNew.Length == 0) {
+		if (formatNames.Length == 0) {
 			formats.Add (BarcodeFormat.EAN_13);
 			formats.Add (BarcodeFormat.CODE_128);
 		} else {
-			foreach (string inFormats in formatsNew) {
+			foreach (string formatName in formatNames) {
 				foreach (KeyValuePair<string, BarcodeFormat> item in allBarcodeFormats) {
-					if (inFormats.ToLower().Equals(item.Key.ToLower())){
+					if (formatName.ToLower().Equals(item.Key.ToLower())){
 						formats.Add(allBarcodeFormats[item.Key]);
 					}
 				}
@@ -915,9 +915,9 @@ void OnVuforiaInit()
 		        m_ObjectTracker = Helper.GetObjectTracker();
 				m_baseSize = Screen.width * GUIConstants.GUI_BASE_COEFFICIENT;
 				if (message.Args.ContainsKey("codes")){
-					String[] notFormats = message.Args["codes"].Replace("[","").Replace("]","").ToLower().Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
-					BelvevikDebug.LogLine("barcode: " + string.Join(", ", notFormats));
-					initializeBarCodeReader (notFormats);
+					String[] formatNames = message.Args["codes"].Replace("[","").Replace("]","").ToLower().Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
+					BelvevikDebug.LogLine("barcode: " + string.Join(", ", formatNames));
+					initializeBarCodeReader (formatNames);
 				}
 				m_scan_callback = message.Args["callback"];
 				m_force_scanner_from_browser = true;
@@ -986,9 +986,9 @@ void OnVuforiaInit()
 				    message.Args["command"].Equals("set") &&
 				    message.Args.ContainsKey("value"))
                 {
-                    int length = 0;
-                    int.TryParse(message.Args["value"],out length);
-                    Persistent.SetIntValue(Persistent.LANGUAGE, length);
+                    int language = 0;
+                    int.TryParse(message.Args["value"],out language);
+                    Persistent.SetIntValue(Persistent.LANGUAGE, language);
                 }
                 break;
             case "persistent":

@@ -13,9 +13,9 @@ namespace belvevik
             return TrackerManager.Instance.GetTracker<ObjectTracker>();
         }
 
-        public static string GetLanguageCode(Languages code)
+        public static string GetLanguageCode(Languages language)
         {
-            return code == Languages.UKRAINIAN ? "ua" : (code == Languages.RUSSIAN ? "ru" : "en");
+            return language == Languages.UKRAINIAN ? "ua" : (language == Languages.RUSSIAN ? "ru" : "en");
         }
 
         public static string GetVuforiaInitError(VuforiaUnity.InitError errorCode)

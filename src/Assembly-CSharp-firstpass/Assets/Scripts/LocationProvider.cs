@@ -35,7 +35,7 @@ namespace belvevik
             }
         }
 
-        public static System.Collections.IEnumerator Init1()
+        public static System.Collections.IEnumerator InitAndNotify()
         {
             if (!Input.location.isEnabledByUser)
             {
@@ -71,15 +71,15 @@ namespace belvevik
             BelvevikLocationInfo belvevikLocationInfo = new BelvevikLocationInfo();
             if (Input.location == null)
             {
-                belvevikLocationInfo = getInfo();
+                belvevikLocationInfo = GetCachedLocation();
             }
             else if (!Input.location.isEnabledByUser)
             {
-                belvevikLocationInfo = getInfo();
+                belvevikLocationInfo = GetCachedLocation();
             }
             else if (Input.location.status != LocationServiceStatus.Running)
             {
-                belvevikLocationInfo = getInfo();
+                belvevikLocationInfo = GetCachedLocation();
             }
             else
             {
@@ -97,7 +97,7 @@ namespace belvevik
             return belvevikLocationInfo;
         }
 
-        private static BelvevikLocationInfo getInfo()
+        private static BelvevikLocationInfo GetCachedLocation()
         {
             BelvevikLocationInfo belvevikLocationInfo = new BelvevikLocationInfo();
             if (geoLocationInfo != null)

@@ -16,9 +16,9 @@ public class VPController : MonoBehaviour
     static MeshRenderer meshRend;
     static VPController vpController;
 
-    Vector3 SposNew;
-    Vector3 SscaleNew;
-    Vector3 SrotNew;
+    Vector3 startPos;
+    Vector3 startScale;
+    Vector3 startRot;
 
     Vector3 posNew;
     Vector3 scaleNew;
@@ -30,8 +30,8 @@ public class VPController : MonoBehaviour
 
     DeviceOrientation orientation;
 
-    public static float widthTemp;
-    public static float heightTemp;
+    public static float targetWidth;
+    public static float targetHeight;
 
     private void Awake()
     {
@@ -52,9 +52,9 @@ public class VPController : MonoBehaviour
         instance.prepareCompleted += OnPrepareCompleted;
         instance.frame = 0;
 
-        SposNew = transform.position;
-        SscaleNew = transform.localScale;
-        SrotNew = transform.localRotation.eulerAngles;
+        startPos = transform.position;
+        startScale = transform.localScale;
+        startRot = transform.localRotation.eulerAngles;
     }
 
     private void Start()
@@ -113,10 +113,10 @@ public class VPController : MonoBehaviour
         scaleNew = Vector3.one;
         rotNew = new Vector3(90, 0, 0);
 
-        transform.position = SposNew;
-        transform.localPosition = SposNew;
-        transform.localScale = SscaleNew;
-        transform.localRotation = Quaternion.Euler(SrotNew);
+        transform.position = startPos;
+        transform.localPosition = startPos;
+        transform.localScale = startScale;
+        transform.localRotation = Quaternion.Euler(startRot);
     }
 
     public static void SetActive()
@@ -129,8 +129,8 @@ public class VPController : MonoBehaviour
     {
         instance.enabled = true;
 
-        heightTemp = height;
-        widthTemp = width;
+        targetHeight = height;
+        targetWidth = width;
     }
 
     public static void Disable()
@@ -177,12 +177,12 @@ public class VPController : MonoBehaviour
         vpController.transform.LookAt(cam.transform);
         vpController.rotNew = cam.transform.localRotation.eulerAngles;
 
-        float fieldOfView = Mathf.Tan((cam.fieldOfView * Mathf.Deg2Rad) * 0.5f) * distance * 2f;
-        float width = fieldOfView * cam.aspect;
+        float edge = Mathf.Tan((cam.fieldOfView * Mathf.Deg2Rad) * 0.5f) * distance * 2f;
+        float width = edge * cam.aspect;
         vpController.scaleNew = new Vector3(width, width, width);
     }
 
-    static void ChangeHeight(bool height)
+    static void ChangeHeight(bool landscape)
     {
         Camera cam = vpController.cameraAR.GetComponent<Camera>();
 
@@ -190,7 +190,7 @@ public class VPController : MonoBehaviour
         float distance = cam.nearClipPlane + 0.01f;
         float edge = Mathf.Tan((cam.fieldOfView * Mathf.Deg2Rad) * 0.5f) * distance * 2f;
         float areaWidth = edge * cam.aspect;
-        if (height)
+        if (landscape)
         {
             vpController.scaleNew = new Vector3(edge, edge, edge);
         }
@@ -209,23 +209,23 @@ public class VPController : MonoBehaviour
                 Texture tex = instance.texture;
                 if (tex != null)
                 {
-                    int widthC = tex.width;
-                    int heightC = tex.height;
-                    if (widthTemp >= heightTemp && widthC > heightC)
+                    int videoWidth = tex.width;
+                    int videoHeight = tex.height;
+                    if (targetWidth >= targetHeight && videoWidth > videoHeight)
                     {
                         instance.transform.localScale = new Vector3(1, 1, 1);
                     }
-                    else if (widthTemp <= heightTemp && widthC < heightC)
+                    else if (targetWidth <= targetHeight && videoWidth < videoHeight)
                     {
                         instance.transform.localScale = new Vector3(1, 1, 1);
                     }
-                    else if (widthTemp >= heightTemp && widthC <= heightC)
+                    else if (targetWidth >= targetHeight && videoWidth <= videoHeight)
                     {
-                        instance.transform.localScale = new Vector3(heightTemp, heightTemp, 1);
+                        instance.transform.localScale = new Vector3(targetHeight, targetHeight, 1);
                     }
-                    else if (widthTemp <= heightTemp && widthC >= heightC)
+                    else if (targetWidth <= targetHeight && videoWidth >= videoHeight)
                     {
-                        instance.transform.localScale = new Vector3(widthTemp, widthTemp, 1);
+                        instance.transform.localScale = new Vector3(targetWidth, targetWidth, 1);
                     }
                 }
             }
