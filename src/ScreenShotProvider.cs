@@ -29,7 +29,7 @@ namespace belvevik
                     {
                         var color = background.GetPixel(x, y);
                         var wcolor = foreground.GetPixel(x, y);
-                        var finalColor = Color.Lerp(color, wcolor, wcolor.a / 1.0f);
+                        var finalColor = Color.Lerp(color, wcolor, wcolor.a);
                         background.SetPixel(x, y, finalColor);
 
                     }

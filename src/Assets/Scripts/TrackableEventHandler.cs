@@ -340,7 +340,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
         }
         if (m3DObject != null)
         {
-            m3DObject.transform.gameObject.SetActive(false);
+            m3DObject.SetActive(false);
             if ((Mode & CONTENT_WEB) == 0)
             {
                 Destroy(m3DObject);
@@ -348,7 +348,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
             }
         }
         
-        Mode = 0;
+        Mode = CONTENT_UNKNOWN;
 		NewFullscreen = false;
         New3DFullscreen = false;
         New3DModelDownloaded = false;
@@ -457,7 +457,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                                 m3DObject.transform.localPosition = new Vector3(_3DC.BundleOriginX, _3DC.BundleOriginY, _3DC.BundleOriginZ);
                                 m3DObject.transform.localScale = new Vector3(_3DC.BundleScaleX, _3DC.BundleScaleY, _3DC.BundleScaleZ);
                                 m3DObject.transform.localRotation = Quaternion.Euler(_3DC.BundleAngleX, _3DC.BundleAngleY, _3DC.BundleAngleZ);
-                                m3DObject.transform.gameObject.SetActive(true);
+                                m3DObject.SetActive(true);
                             }
                             else
                             {

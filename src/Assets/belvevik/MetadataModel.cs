@@ -105,7 +105,7 @@ namespace belvevik
 					}
 				}
 			}
-			if (JSONRoot.ContainsKey("Coupon")) {
+			if (JSONRoot.ContainsKey(METADATA_COUPON)) {
 				coupon = new Coupon (json, targetID);
 			}
 			else {

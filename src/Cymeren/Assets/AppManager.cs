@@ -85,7 +85,7 @@ public class AppManager : MonoBehaviour
 		UniWebView webView = CurrentWebView();
 		if (webView != null)
 		{
-			webView.BackgroundColor = off ? new Color(0.0f, 0.0f, 0.0f, 1.0f) : new Color(0.0f, 0.0f, 0.0f, 0.0f);
+			webView.BackgroundColor = off ? Color.black : Color.clear;
 		}
 	}
 

@@ -550,7 +550,7 @@ void OnVuforiaInit()
 		m_webview.SetBackButtonEnabled(true);
 		m_webview.SetImmersiveModeEnabled(true);
 		m_webview.SetShowToolbar(false, false, true, false);
-		m_webview.BackgroundColor = new Color(0.0f, 0.0f, 0.0f, 0.0f);
+		m_webview.BackgroundColor = Color.clear;
 		m_webview.SetShowSpinnerWhileLoading (false);
 		m_webview.OnShouldClose += OnWebViewShouldCloseCallback;
 		m_webview.OnMessageReceived += OnReceivedMessageCallback;
@@ -668,7 +668,7 @@ void OnVuforiaInit()
 			foreach (string formatName in formatNames) {
 				foreach (KeyValuePair<string, BarcodeFormat> item in allBarcodeFormats) {
 					if (formatName.ToLower().Equals(item.Key.ToLower())){
-						formats.Add(allBarcodeFormats[item.Key]);
+						formats.Add(item.Value);
 					}
 				}
 			}
@@ -852,7 +852,7 @@ void OnVuforiaInit()
 			{
 				if (m_webview != null)
 				{
-					m_webview.BackgroundColor = new Color(0.0f, 0.0f, 0.0f, 0.0f);
+					m_webview.BackgroundColor = Color.clear;
 				}
 			}
 			else if (message.Args.ContainsKey("command") &&
@@ -930,7 +930,7 @@ void OnVuforiaInit()
 		}
                 break;
             case "3d":
-				float offset = message.Args.ContainsKey("offset")? float.Parse(message.Args["offset"], System.Globalization.CultureInfo.InvariantCulture) : 0.0f;
+				float offset = message.Args.ContainsKey("offset")? float.Parse(message.Args["offset"], CultureInfo.InvariantCulture) : 0.0f;
 				if (message.Args.ContainsKey("command") && message.Args["command"].Equals("action"))
 				{
 					if (message.Args.ContainsKey("name"))
@@ -1023,8 +1023,7 @@ void OnVuforiaInit()
                     {
                         if (key.Equals(Persistent.LANGUAGE) || key.Equals(Persistent.HAS_STARTED))
                         {
-                            int read = Persistent.GetIntValue(key);
-                            value = read.ToString();
+                            value = Persistent.GetIntValue(key).ToString();
                         }
                         else if (key.Equals(Persistent.LATITUDE) || key.Equals(Persistent.LONGITUDE))
                         {

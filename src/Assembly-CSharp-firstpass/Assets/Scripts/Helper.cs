@@ -279,7 +279,7 @@ namespace belvevik
             dictionary.Add("supportsTextureWrapMirrorOnce", SystemInfo.supportsTextureWrapMirrorOnce.ToString());
             dictionary.Add("supportsVibration", SystemInfo.supportsVibration.ToString());
             dictionary.Add("systemMemorySize", SystemInfo.systemMemorySize.ToString());
-            dictionary.Add("unsupportedIdentifier", "n/a".ToString());
+            dictionary.Add("unsupportedIdentifier", "n/a");
             dictionary.Add("usesReversedZBuffer", SystemInfo.usesReversedZBuffer.ToString());
             return dictionary;
         }
@@ -313,7 +313,8 @@ namespace belvevik
                         stringBuilder.Append("\\\\");
                         continue;
                     case '\'':
-                        break;
+                        stringBuilder.Append("\\'");
+                        continue;
                     default:
                         {
                             int num = Convert.ToInt32(c);
@@ -329,28 +330,26 @@ namespace belvevik
                             continue;
                         }
                 }
-                stringBuilder.Append("\\'");
             }
             return stringBuilder.ToString();
         }
 
         public static string VersionJson()
         {
-            string text = "default";
+            string osVersion = "default";
             if (Application.platform == RuntimePlatform.Android)
             {
-                text = "Android: " + SystemInfo.operatingSystem.Split('/')[0].Replace("Android OS ", string.Empty);
+                osVersion = "Android: " + SystemInfo.operatingSystem.Split('/')[0].Replace("Android OS ", string.Empty);
             }
             else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                text = "OS: " + SystemInfo.operatingSystem.Replace("iPhone OS ", string.Empty);
+                osVersion = "OS: " + SystemInfo.operatingSystem.Replace("iPhone OS ", string.Empty);
             }
-            string text2 = "{";
-            text2 = text2 + "\"version\": \"" + Constants.APPLICATION_VERSION + "\",";
-            string text3 = text2;
-            text2 = text3 + "\"bundle\": \"" + Constants.BundleCodeVersion + "\",";
-            text2 = text2 + "\"os_version\": \"" + text + "\"";
-            return text2 + "}";
+            string json = "{";
+            json = json + "\"version\": \"" + Constants.APPLICATION_VERSION + "\",";
+            json = json + "\"bundle\": \"" + Constants.BundleCodeVersion + "\",";
+            json = json + "\"os_version\": \"" + osVersion + "\"";
+            return json + "}";
         }
 
         public class HttpRequestCreator : IWebRequestCreate

@@ -213,11 +213,11 @@ public class VPController : MonoBehaviour
                     int videoHeight = tex.height;
                     if (targetWidth >= targetHeight && videoWidth > videoHeight)
                     {
-                        instance.transform.localScale = new Vector3(1, 1, 1);
+                        instance.transform.localScale = Vector3.one;
                     }
                     else if (targetWidth <= targetHeight && videoWidth < videoHeight)
                     {
-                        instance.transform.localScale = new Vector3(1, 1, 1);
+                        instance.transform.localScale = Vector3.one;
                     }
                     else if (targetWidth >= targetHeight && videoWidth <= videoHeight)
                     {
