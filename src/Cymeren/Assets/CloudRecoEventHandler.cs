@@ -1156,8 +1156,8 @@ void OnVuforiaInit()
                             base64 += mod4Table[mod4];
                         }
                         byte[] bytes = System.Convert.FromBase64String(base64.Replace(' ', '+'));
-                        String curDateTime = string.Format("Screenshot_{0}.png", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
-                        NativeGallery.SaveImageToGallery(bytes, "ScreenShots", curDateTime, null);
+                        String fileName = string.Format("Screenshot_{0}.png", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
+                        NativeGallery.SaveImageToGallery(bytes, "ScreenShots", fileName, null);
                     }
                 }
                 catch (Exception e)
