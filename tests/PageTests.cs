@@ -138,8 +138,11 @@ namespace Tests
 				"uniwebview://persistent?command=write&key=InstallationID&value=forged",
 				"uniwebview://persistent?command=read&key=nick&read_callback=onRead",
 				"uniwebview://persistent?command=read&key=InstallationID&read_callback=onId",
-				"uniwebview://persistent?command=read&key=missing&read_callback=onMissing");
+				"uniwebview://persistent?command=read&key=missing&read_callback=onMissing",
+				"uniwebview://persistent?command=write&key=motto&value=say%20%22hi%22",
+				"uniwebview://persistent?command=read&key=motto&read_callback=onMotto");
 			Assert.True(app.Has("onRead(\"Olena\");"));
+			Assert.True(app.Has("onMotto(\"say \\\"hi\\\"\");"));
 			string id = app.WaitScript("onId(");
 			Assert.DoesNotContain("forged", id);
 			Assert.Matches("^onId\\(\"[0-9a-f-]{36}\"\\);$", id);

@@ -165,8 +165,8 @@ namespace Tests
 		public void AnOpenedNotificationGivesItsPayloadToThePageOnce()
 		{
 			var app = new App();
-			app.Send("uniwebview://uiloaded", "push {\"offer\": \"tea\", \"count\": 2}");
-			Assert.Equal("push_payload('{\"offer\":\"tea\",\"count\":2}');", app.WaitScript("push_payload("));
+			app.Send("uniwebview://uiloaded", "push {\"offer\": \"tea's\", \"count\": 2}");
+			Assert.Equal("push_payload('{\\\"offer\\\":\\\"tea\\'s\\\",\\\"count\\\":2}');", app.WaitScript("push_payload("));
 			app.Run(0.2f);
 			Assert.Single(app.Scripts, s => s.StartsWith("push_payload("));
 		}

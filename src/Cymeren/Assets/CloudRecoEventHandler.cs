@@ -141,7 +141,7 @@ public class CloudRecoEventHandler : MonoBehaviour, ICloudRecoEventHandler
         if(!m_isSplashDrawn && notificationOpenDataJson != string.Empty)
         {
             BelvevikDebug.LogLine("pushInfo: " + notificationOpenDataJson);
-            AppManager.SendJSCallBack("push_payload('" + notificationOpenDataJson + "');", false, true);
+            AppManager.SendJSCallBack("push_payload('" + Helper.FixJson(notificationOpenDataJson) + "');", false, true);
             notificationOpenDataJson = string.Empty;
         }
 
@@ -1038,7 +1038,7 @@ void OnVuforiaInit()
                     {
                         value = Persistent.GetIntValue(key).ToString();
                     }
-                    AppManager.SendJSCallBack(read_callback + "(\"" + value + "\");", false, false);
+                    AppManager.SendJSCallBack(read_callback + "(\"" + Helper.escape_json(value) + "\");", false, false);
                 }
                 break;
             case "messagebox":
